@@ -22,6 +22,7 @@ namespace IxreNex.Pages
         FriendModel selectedFriend = null;
         Popup emojiPopup = null;
         DispatcherTimer chatPollingTimer = null;
+        bool liveChatHandlersAttached = false;
 
         public UnifiedMessages()
         {
@@ -179,6 +180,10 @@ namespace IxreNex.Pages
             string username = Cache.AccountInfo.Username;
             string userId = Cache.UserId;
             await LiveChatManager.Instance.ConnectAsync(liveChatUrl, token, md5, username, userId);
+            // The manager is shared and outlives Unload, so a later Load attaches nothing more.
+            if (liveChatHandlersAttached)
+                return;
+            liveChatHandlersAttached = true;
             LiveChatManager.Instance.OnNewMessage += (senderId, title, message) =>
             {
                 // The handler touches controls, so it runs on the UI dispatcher. Messages from
