@@ -112,11 +112,18 @@ public static class StubServer
             var signIn = await Receive(ws);
             if (signIn == null || !tokens.TryGetValue((string)signIn["token"] ?? "", out var me))
                 return;
-            foreach (var online in sockets.Values.Where(a => a != me).Distinct())
-                await Push([ws], new { type = "online", userId = online.UserId.ToString() });
-            if (!sockets.Values.Contains(me))
-                await Push(sockets.Keys, new { type = "online", userId = me.UserId.ToString() });
-            sockets[ws] = me;
+            // Joining and leaving are taken one at a time, so each user hears of another once.
+            List<Account> online;
+            List<WebSocket> hearing;
+            lock (sockets)
+            {
+                online = sockets.Values.Where(a => a != me).Distinct().ToList();
+                hearing = sockets.Values.Contains(me) ? [] : sockets.Keys.ToList();
+                sockets[ws] = me;
+            }
+            foreach (var account in online)
+                await Push([ws], new { type = "online", userId = account.UserId.ToString() });
+            await Push(hearing, new { type = "online", userId = me.UserId.ToString() });
             JsonNode message;
             while ((message = await Receive(ws)) != null)
             {
@@ -124,9 +131,12 @@ public static class StubServer
                     await Push(sockets.Where(s => s.Value.AccountId.ToString() == (string)message["receiverId"]).Select(s => s.Key),
                         new { type = "message", senderId = me.AccountId.ToString(), title = (string)message["title"], message = (string)message["message"] });
             }
-            sockets.TryRemove(ws, out _);
-            if (!sockets.Values.Contains(me))
-                await Push(sockets.Keys, new { type = "offline", userId = me.UserId.ToString() });
+            lock (sockets)
+            {
+                sockets.TryRemove(ws, out _);
+                hearing = sockets.Values.Contains(me) ? [] : sockets.Keys.ToList();
+            }
+            await Push(hearing, new { type = "offline", userId = me.UserId.ToString() });
             if (ws.State == WebSocketState.CloseReceived)
                 await ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, default);
         });
