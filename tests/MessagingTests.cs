@@ -45,15 +45,16 @@ namespace IxreNex.Tests
         {
             await Newton_Main.Login("bob", "bob-pw");
             string md5 = Codex_Standard.ToVendettaWho("bob");
-            foreach (var name in new[] { "nobody", "carol" })
+            async Task<IEnumerable<string>> AddFriend(string name)
             {
                 await Newton_Main.GetStringFromPOST(Extensions.BreakDownApiUrl(), new Dictionary<string, string>
                 {
                     { "execute", "116" }, { "token", Cache.AuthToken }, { "md5username", md5 }, { "friend_username", name }
                 });
-                var nicknames = (await GetFriends(md5)).Friends.Select(f => f.Nickname).OrderBy(n => n);
-                Assert.Equal(name == "carol" ? new[] { "Alice", "Carol" } : new[] { "Alice" }, nicknames);
+                return (await GetFriends(md5)).Friends.Select(f => f.Nickname).OrderBy(n => n);
             }
+            Assert.Equal(new[] { "Alice" }, await AddFriend("nobody"));
+            Assert.Equal(new[] { "Alice", "Carol" }, await AddFriend("carol"));
         }
 
         [Fact]
