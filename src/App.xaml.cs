@@ -1,5 +1,6 @@
 using IxreNex.Library;
 using Microsoft.VisualBasic;
+using System;
 using System.Windows;
 
 namespace IxreNex
@@ -14,9 +15,19 @@ namespace IxreNex
             base.OnStartup(e);
             string username = Interaction.InputBox("Username:", "Log in", "");
             string password = Interaction.InputBox("Password:", "Log in", "");
-            if (!await Newton_Main.Login(username, password))
+            string failure = null;
+            try
             {
-                MessageBox.Show("Login refused.");
+                if (!await Newton_Main.Login(username, password))
+                    failure = "Login refused.";
+            }
+            catch (Exception ex)
+            {
+                failure = "Error logging in: " + ex.Message;
+            }
+            if (failure != null)
+            {
+                MessageBox.Show(failure);
                 Shutdown();
                 return;
             }
