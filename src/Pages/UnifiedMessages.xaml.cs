@@ -39,17 +39,24 @@ namespace IxreNex.Pages
             this.Visibility = Visibility.Visible;
             Animations.FadeIn(this, 300);
             await LoadFriendList();
-            await Newton_Main.GetAndCacheLiveChatUrl(Cache.AuthToken);
-            if (String.IsNullOrWhiteSpace(Cache.NodeApiUrl))
+            try
             {
-                MessageBox.Show("Live chat is currently unavailable. Legacy messaging will be used.");
-                Cache.UseLegacyMessaging = true;
+                await Newton_Main.GetAndCacheLiveChatUrl(Cache.AuthToken);
+                if (String.IsNullOrWhiteSpace(Cache.NodeApiUrl))
+                {
+                    MessageBox.Show("Live chat is currently unavailable. Legacy messaging will be used.");
+                    Cache.UseLegacyMessaging = true;
+                }
+                else
+                {
+                    Cache.UseLegacyMessaging = false;
+                    await InitializeLiveChat();
+                    StartChatPolling();
+                }
             }
-            else
+            catch (Exception ex)
             {
-                Cache.UseLegacyMessaging = false;
-                await InitializeLiveChat();
-                StartChatPolling();
+                MessageBox.Show("Error connecting to live chat: " + ex.Message);
             }
         }
 
@@ -77,7 +84,15 @@ namespace IxreNex.Pages
             {
                 // The unread count is reset only after the thread has loaded. Refresh redraws the
                 // list so the zero shows.
-                await LoadConversation(friend);
+                try
+                {
+                    await LoadConversation(friend);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Error loading conversation: " + ex.Message);
+                    return;
+                }
                 friend.UnreadMessagesCount = 0;
                 lbFriends.Items.Refresh();
                 RecalculateTotalUnread();
@@ -141,6 +156,10 @@ namespace IxreNex.Pages
                 Cache.AuthToken,
                 Cache.AccountInfo.Username,
                 friend.AccountId.ToString());
+            // A response for a friend no longer selected, or for a page unloaded meanwhile, is
+            // dropped.
+            if (selectedFriend != friend)
+                return;
             var chatResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<LiveChatThreadResponse>(jsonResponse, Converter.Settings);
             // The panel is cleared only after the response arrives, so the old thread stays
             // visible meanwhile. Each rebuild also drops messages added locally or from live
@@ -209,13 +228,14 @@ namespace IxreNex.Pages
                     }
                 });
             };
+            // Presence updates touch controls too, so they also run on the UI dispatcher.
             LiveChatManager.Instance.OnUserOnline += (onlineUserId) =>
             {
-                UpdateFriendOnlineStatus(onlineUserId, true);
+                Dispatcher.Invoke(() => UpdateFriendOnlineStatus(onlineUserId, true));
             };
             LiveChatManager.Instance.OnUserOffline += (offlineUserId) =>
             {
-                UpdateFriendOnlineStatus(offlineUserId, false);
+                Dispatcher.Invoke(() => UpdateFriendOnlineStatus(offlineUserId, false));
             };
         }
 
@@ -247,12 +267,18 @@ namespace IxreNex.Pages
                 Interval = TimeSpan.FromSeconds(5)
             };
             // DispatcherTimer ticks on the UI thread. Every 5 seconds the open thread is fully
-            // rebuilt from the server.
+            // rebuilt from the server. A failed poll leaves the thread as it is until the next tick.
             chatPollingTimer.Tick += async (s, e) =>
             {
                 if (selectedFriend != null)
                 {
-                    await LoadConversation(selectedFriend);
+                    try
+                    {
+                        await LoadConversation(selectedFriend);
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             };
             chatPollingTimer.Start();
@@ -280,16 +306,24 @@ namespace IxreNex.Pages
             {
                 return;
             }
-            if (!LiveChatManager.Instance.IsConnected)
+            try
             {
-                string md5 = Codex_Standard.ToVendettaWho(Cache.AccountInfo.Username);
-                string username = Cache.AccountInfo.Username;
-                await LiveChatManager.Instance.ConnectAsync(Cache.NodeApiUrl, Cache.AuthToken, md5, username, Cache.UserId);
+                if (!LiveChatManager.Instance.IsConnected)
+                {
+                    string md5 = Codex_Standard.ToVendettaWho(Cache.AccountInfo.Username);
+                    string username = Cache.AccountInfo.Username;
+                    await LiveChatManager.Instance.ConnectAsync(Cache.NodeApiUrl, Cache.AuthToken, md5, username, Cache.UserId);
+                }
+                // The message goes out over the socket and then over HTTP. The reply box is cleared
+                // only after both awaits have finished; on an error the text stays in it.
+                await LiveChatManager.Instance.SendMessageAsync(selectedFriend.AccountId.ToString(), "", message);
+                await Newton_Main.GetLiveChatMessageResponse(Cache.AuthToken, Cache.AccountInfo.Username, selectedFriend.AccountId.ToString(), "", message);
             }
-            // The message goes out over the socket and then over HTTP. The reply box is cleared
-            // only after both awaits have finished.
-            await LiveChatManager.Instance.SendMessageAsync(selectedFriend.AccountId.ToString(), "", message);
-            await Newton_Main.GetLiveChatMessageResponse(Cache.AuthToken, Cache.AccountInfo.Username, selectedFriend.AccountId.ToString(), "", message);
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error sending message: " + ex.Message);
+                return;
+            }
             // The local echo uses the current culture's short date and time ("g"). The next poll
             // replaces it with the server's copy.
             var newMsg = new Message_Span(new LiveChatMessage
@@ -366,8 +400,13 @@ namespace IxreNex.Pages
                 { "friend_username", friendUsername }
             };
             string jsonResponse = await Newton_Main.GetStringFromPOST(APIUrl, postCollection);
-            // This confirmation is shown whatever jsonResponse contains. Failures reach the user
-            // only as exceptions caught by the caller.
+            // Sent tells whether the server accepted the request; an unreadable response reaches
+            // the user as an exception caught by the caller.
+            if (!(bool)Newtonsoft.Json.Linq.JObject.Parse(jsonResponse)["Sent"])
+            {
+                MessageBox.Show("Friend request was not accepted.");
+                return;
+            }
             MessageBox.Show("Friend request sent.");
             await LoadFriendList();
         }
