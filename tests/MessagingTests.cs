@@ -35,16 +35,16 @@ namespace IxreNex.Tests
             Assert.False(await Newton_Main.Login("alice", "wrong"));
             Assert.True(await Newton_Main.Login("alice", "alice-pw"));
             Assert.Equal("10", Cache.UserId);
-            var friends = await GetFriends(Codex_Standard.ToVendettaWho(Cache.AccountInfo.Username));
+            var friends = await GetFriends(Codex_Standard.ToMD5(Cache.AccountInfo.Username));
             Assert.Equal("Bob", Assert.Single(friends.Friends).Nickname);
-            Assert.Null((await GetFriends(Codex_Standard.ToVendettaWho("bob"))).Friends);
+            Assert.Null((await GetFriends(Codex_Standard.ToMD5("bob"))).Friends);
         }
 
         [Fact]
         public async Task Add_friend_then_the_list_holds_the_new_friend_and_an_unknown_name_changes_nothing()
         {
             await Newton_Main.Login("bob", "bob-pw");
-            string md5 = Codex_Standard.ToVendettaWho("bob");
+            string md5 = Codex_Standard.ToMD5("bob");
             async Task<IEnumerable<string>> AddFriend(string name)
             {
                 await Newton_Main.GetStringFromPOST(Extensions.BreakDownApiUrl(), new Dictionary<string, string>
@@ -88,7 +88,7 @@ namespace IxreNex.Tests
             alice.OnNewMessage += (senderId, title, message) => received.TrySetResult(senderId + ":" + title + ":" + message);
             alice.OnUserOnline += userId => { presence.Add("+" + userId); online.TrySetResult(); };
             alice.OnUserOffline += userId => { presence.Add("-" + userId); offline.TrySetResult(); };
-            await alice.ConnectAsync(Cache.NodeApiUrl, Cache.AuthToken, Codex_Standard.ToVendettaWho("alice"), "alice", Cache.UserId);
+            await alice.ConnectAsync(Cache.NodeApiUrl, Cache.AuthToken, Codex_Standard.ToMD5("alice"), "alice", Cache.UserId);
 
             await Newton_Main.Login("bob", "bob-pw");
             using var bob = new ClientWebSocket();
@@ -101,7 +101,7 @@ namespace IxreNex.Tests
 
             var carol = new LiveChatManager();
             await Newton_Main.Login("carol", "carol-pw");
-            await carol.ConnectAsync(Cache.NodeApiUrl, Cache.AuthToken, Codex_Standard.ToVendettaWho("carol"), "carol", Cache.UserId);
+            await carol.ConnectAsync(Cache.NodeApiUrl, Cache.AuthToken, Codex_Standard.ToMD5("carol"), "carol", Cache.UserId);
             await carol.SendMessageAsync("1", "hi", "from carol");
             Assert.Equal("3:hi:from carol", await received.Task.WaitAsync(TimeSpan.FromSeconds(10)));
 

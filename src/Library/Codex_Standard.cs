@@ -9,7 +9,7 @@ namespace IxreNex.Library
         /// <summary>
         /// The username's MD5 as lowercase hex, which the API takes as md5username.
         /// </summary>
-        public static string ToVendettaWho(string username)
+        public static string ToMD5(string username)
         {
             return Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(username)));
         }

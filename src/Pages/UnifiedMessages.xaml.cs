@@ -115,7 +115,7 @@ namespace IxreNex.Pages
             try
             {
                 string token = Cache.AuthToken;
-                string md5 = Codex_Standard.ToVendettaWho(Cache.AccountInfo.Username);
+                string md5 = Codex_Standard.ToMD5(Cache.AccountInfo.Username);
                 if (string.IsNullOrWhiteSpace(token) || string.IsNullOrWhiteSpace(md5))
                 {
                     MessageBox.Show("Username or MD5 username is missing. Please log in again.");
@@ -195,7 +195,7 @@ namespace IxreNex.Pages
         {
             string liveChatUrl = Cache.NodeApiUrl;
             string token = Cache.AuthToken;
-            string md5 = Codex_Standard.ToVendettaWho(Cache.AccountInfo.Username);
+            string md5 = Codex_Standard.ToMD5(Cache.AccountInfo.Username);
             string username = Cache.AccountInfo.Username;
             string userId = Cache.UserId;
             await LiveChatManager.Instance.ConnectAsync(liveChatUrl, token, md5, username, userId);
@@ -310,7 +310,7 @@ namespace IxreNex.Pages
             {
                 if (!LiveChatManager.Instance.IsConnected)
                 {
-                    string md5 = Codex_Standard.ToVendettaWho(Cache.AccountInfo.Username);
+                    string md5 = Codex_Standard.ToMD5(Cache.AccountInfo.Username);
                     string username = Cache.AccountInfo.Username;
                     await LiveChatManager.Instance.ConnectAsync(Cache.NodeApiUrl, Cache.AuthToken, md5, username, Cache.UserId);
                 }
@@ -391,7 +391,7 @@ namespace IxreNex.Pages
         private async Task AddFriend(string friendUsername)
         {
             string token = Cache.AuthToken;
-            string md5 = Codex_Standard.ToVendettaWho(Cache.AccountInfo.Username);
+            string md5 = Codex_Standard.ToMD5(Cache.AccountInfo.Username);
             var postCollection = new Dictionary<string, string>
             {
                 { "execute", "116" },
