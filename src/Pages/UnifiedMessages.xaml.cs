@@ -1,5 +1,4 @@
 using IxreNex.Library;
-using static IxreNex.Library.Newton_Main;
 using IxreNex.Modules.Private_Messages;
 using Newtonsoft.Json;
 using System;
@@ -79,8 +78,7 @@ namespace IxreNex.Pages
 
         private async void lbFriends_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var selected = lbFriends.SelectedItem;
-            if (selected is FriendModel friend)
+            if (lbFriends.SelectedItem is FriendModel friend)
             {
                 // The unread count is reset only after the thread has loaded. Refresh redraws the
                 // list so the zero shows.
@@ -110,7 +108,7 @@ namespace IxreNex.Pages
                                   .Sum(f => f.UnreadMessagesCount);
         }
 
-        private async System.Threading.Tasks.Task LoadFriendList()
+        private async Task LoadFriendList()
         {
             try
             {
@@ -123,7 +121,7 @@ namespace IxreNex.Pages
                     return;
                 }
                 string jsonResponse = await Newton_Main.GetFriendsListResponse(token, md5);
-                var friendsResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<FriendsListResponse>(jsonResponse, Converter.Settings);
+                var friendsResponse = JsonConvert.DeserializeObject<FriendsListResponse>(jsonResponse, Converter.Settings);
                 if (friendsResponse == null)
                 {
                     MessageBox.Show("Failed to deserialize friend list response.");
@@ -160,7 +158,7 @@ namespace IxreNex.Pages
             // dropped.
             if (selectedFriend != friend)
                 return;
-            var chatResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<LiveChatThreadResponse>(jsonResponse, Converter.Settings);
+            var chatResponse = JsonConvert.DeserializeObject<LiveChatThreadResponse>(jsonResponse, Converter.Settings);
             // The panel is cleared only after the response arrives, so the old thread stays
             // visible meanwhile. Each rebuild also drops messages added locally or from live
             // events and shows the server's thread instead.
@@ -187,7 +185,6 @@ namespace IxreNex.Pages
                     Margin = new Thickness(5)
                 });
             }
-            await Task.CompletedTask;
             svMessages.ScrollToEnd();
         }
 
